@@ -105,7 +105,7 @@ public sealed class UpdateClient
  {
   manifest.Validate();
   if(new FileInfo(path).Length!=manifest.Size)throw new InvalidDataException("Download incompleto ou tamanho incorreto.");
-  await using FileStream stream=File.OpenRead(path);
+  using FileStream stream=File.OpenRead(path);
   string hash=Convert.ToHexString(await SHA256.HashDataAsync(stream,ct));
   if(!hash.Equals(manifest.Sha256,StringComparison.OrdinalIgnoreCase))throw new InvalidDataException("A integridade SHA-256 da atualização não confere. O arquivo não será executado.");
  }

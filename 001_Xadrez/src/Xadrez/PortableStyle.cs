@@ -43,7 +43,7 @@ static class VisualTheme {
         // Only absolute M, L, C, Z commands and plain decimal numbers are recognised; lower-case
         // or other commands are skipped by the pattern or raise an error.
         string[] tokens = Regex.Matches(svg, "[MLCZ]|-?\\d+(?:\\.\\d+)?")
-            .Select(m => m.Value).ToArray();
+            .Cast<Match>().Select(m => m.Value).ToArray();
         int index = 0;
         // Invariant culture keeps the dot as decimal separator regardless of the user's locale.
         float Number() => float.Parse(tokens[index++], CultureInfo.InvariantCulture);

@@ -1,0 +1,6 @@
+// SKELETON (to be replaced)
+namespace Xadrez;
+
+static class InstallationScope {
+    public static string Detect(string baseDirectory, string[] programFilesFolders) => throw new NotImplementedException();
+}

@@ -1,0 +1,4 @@
+namespace Xadrez;
+
+sealed class MainForm : Form {
+}
