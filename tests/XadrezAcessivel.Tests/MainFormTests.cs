@@ -1,0 +1,71 @@
+using System.Diagnostics;
+
+// Windows Forms tests share the UI thread state and the data folder: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Xadrez.Tests;
+
+public class MainFormTests {
+    static T Find<T>(Control root, Func<T, bool> match) where T : Control =>
+        root is T found && match(found) ? found : root.Controls.Cast<Control>().Select(c => Find(c, match)).FirstOrDefault(c => c is not null)!;
+
+    static void Until(Func<bool> done) {
+        var clock = Stopwatch.StartNew();
+        while (!done() && clock.Elapsed < TimeSpan.FromSeconds(30)) { Application.DoEvents(); Thread.Sleep(20); }
+        Assert.True(done());
+    }
+
+    static MainForm Open() {
+        Files.Save("preferencias.xml", new Preferences { DefaultLevel = 1, ColorChoice = 1, PlayerName = "Ana", Sounds = false, AutomaticUpdates = false });
+        var speech = new FalaNativa.WinFormsSpeechController(new FalaNativa.SapiSpeechOutput());
+        speech.Options.ActivationAsked = true;
+        speech.Save();
+        var form = new MainForm();
+        form.Show();
+        Application.DoEvents();
+        return form;
+    }
+
+    static void Press(BoardGrid board, params Keys[] keys) {
+        foreach (var key in keys) Assert.True(board.Command!(key));
+    }
+
+    [Fact]
+    public void NewGameFromTheMenuPlaysAMoveAndStockfishAnswers() {
+        using var form = Open();
+        Find<Button>(form, b => b.Text == "&Nova partida").PerformClick();
+        var board = Find<BoardGrid>(form, _ => true);
+        Assert.Equal(("Ana", Level.Básico, true), (form.game!.PlayerName, form.game.Level, form.game.HumanWhite));
+        Press(board, Keys.Enter, Keys.Up, Keys.Up, Keys.Enter);
+        Assert.Equal("e2e4", form.game.UciMoves[0]);
+        Until(() => form.game.UciMoves.Count == 2);
+        form.Close();
+    }
+
+    [Fact]
+    public void BoardCancelsRefusesAndPromotes() {
+        using var form = Open();
+        var game = new Game("Ana", Level.Básico, true);
+        foreach (var move in "h2h4 g7g5 h4g5 h7h6 g5h6 f8g7 h6h7 e7e6".Split(' ')) game.Play(move);
+        form.StartGame(game);
+        var board = Find<BoardGrid>(form, _ => true);
+        var status = Find<Label>(form, l => l.AccessibleName == "Último anúncio");
+        Press(board, Keys.Right, Keys.Right, Keys.Right, Keys.Up, Keys.Up, Keys.Up, Keys.Up, Keys.Up, Keys.Enter, Keys.Enter);
+        Assert.StartsWith("Seleção cancelada", status.Text);
+        Press(board, Keys.Enter, Keys.Up, Keys.Enter);
+        Assert.Contains("não é legal", status.Text);
+        Assert.Equal(8, game.UciMoves.Count);
+        // The promotion dialog is answered as a user would: the knight, then Confirmar.
+        using var answer = new System.Windows.Forms.Timer { Interval = 100, Enabled = true };
+        answer.Tick += (_, _) => {
+            if (Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Promoção") is not Form dialog) return;
+            answer.Stop();
+            Find<ComboBox>(dialog, _ => true).SelectedItem = "Cavalo";
+            ((Button)dialog.AcceptButton!).PerformClick();
+        };
+        Press(board, Keys.Left, Keys.Enter);
+        Assert.Equal("h7g8n", game.UciMoves[8]);
+        Until(() => game.UciMoves.Count == 10);
+        form.Close();
+    }
+}
