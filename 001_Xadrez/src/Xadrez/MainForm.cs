@@ -59,7 +59,7 @@ sealed class MainForm : Form {
         gameMenu.DropDownItems.Add("&Voltar ao menu", null, (_, _) => LeaveGame());
         gameMenu.DropDownItems.Add("Sai&r", null, (_, _) => Close());
         var helpMenu = new ToolStripMenuItem("A&juda");
-        helpMenu.DropDownItems.Add("&Aula de introdução", null, (_, _) => Dialogs.Introduction(this, game ?? new Game(prefs.PlayerName.Length > 0 ? prefs.PlayerName : "jogador", Level.Aprendiz, prefs.HumanWhite), speech, help, Announce));
+        helpMenu.DropDownItems.Add("&Aula de introdução", null, (_, _) => Dialogs.Introduction(this, game ?? new Game(prefs.PlayerName.Length > 0 ? prefs.PlayerName : "jogador", Level.Aprendiz, prefs.HumanWhite), speech, help, text => speech.Say(text, false)));
         helpMenu.DropDownItems.Add("&Teclas do tabuleiro", null, (_, _) => Dialogs.Text(this, "Teclas do tabuleiro", KeyboardHelp, speech));
         helpMenu.DropDownItems.Add("&Procurar atualizações", null, async (_, _) => await CheckUpdates(true));
         helpMenu.DropDownItems.Add("&Sobre", null, (_, _) => Dialogs.About(this, speech, help));
@@ -80,10 +80,10 @@ sealed class MainForm : Form {
         menu.Controls.Add(buttons);
         menu.Controls.Add(logo);
 
+        board.AllowUserToAddRows = board.AllowUserToResizeRows = board.AllowUserToResizeColumns = false;
         board.ColumnCount = 8; board.RowCount = 8;
         board.ReadOnly = true; board.MultiSelect = false; board.SelectionMode = DataGridViewSelectionMode.CellSelect;
         board.RowHeadersVisible = board.ColumnHeadersVisible = false;
-        board.AllowUserToAddRows = board.AllowUserToResizeRows = board.AllowUserToResizeColumns = false;
         board.ScrollBars = ScrollBars.None;
         board.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
         board.Resize += (_, _) => { foreach (DataGridViewRow row in board.Rows) row.Height = Math.Max(10, board.ClientSize.Height / 8); };
@@ -145,7 +145,7 @@ sealed class MainForm : Form {
         var next = new Game(name, level, white);
         prefs.Level = (int)level; prefs.HumanWhite = white;
         SavePreferences();
-        if (level == Level.Aprendiz && prefs.ShowIntroduction && !Dialogs.Introduction(this, next, speech, help, Announce)) return;
+        if (level == Level.Aprendiz && prefs.ShowIntroduction && !Dialogs.Introduction(this, next, speech, help, text => speech.Say(text, false))) return;
         _ = sounds.Play("montagem");
         StartGame(next);
     }
