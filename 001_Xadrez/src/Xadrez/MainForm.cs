@@ -51,18 +51,21 @@ sealed class MainForm : Form {
 
         var strip = new MenuStrip();
         var gameMenu = new ToolStripMenuItem("&Jogo");
-        gameMenu.DropDownItems.Add("&Nova partida", null, (_, _) => NewGame());
-        gameMenu.DropDownItems.Add("&Recuperar partida salva…", null, (_, _) => Recover());
-        gameMenu.DropDownItems.Add("&Salvar partida (Ctrl+S)", null, (_, _) => SaveGame());
-        gameMenu.DropDownItems.Add("&Exportar PGN…", null, (_, _) => ExportPgn());
-        gameMenu.DropDownItems.Add("&Opções…", null, (_, _) => ShowOptions());
-        gameMenu.DropDownItems.Add("&Voltar ao menu", null, (_, _) => LeaveGame());
-        gameMenu.DropDownItems.Add("Sai&r", null, (_, _) => Close());
         var helpMenu = new ToolStripMenuItem("A&juda");
-        helpMenu.DropDownItems.Add("&Aula de introdução", null, (_, _) => Dialogs.Introduction(this, game ?? new Game(prefs.PlayerName.Length > 0 ? prefs.PlayerName : "jogador", Level.Aprendiz, prefs.HumanWhite), speech, help, text => speech.Say(text, false)));
-        helpMenu.DropDownItems.Add("&Teclas do tabuleiro", null, (_, _) => Dialogs.Text(this, "Teclas do tabuleiro", KeyboardHelp, speech));
-        helpMenu.DropDownItems.Add("&Procurar atualizações", null, async (_, _) => await CheckUpdates(true));
-        helpMenu.DropDownItems.Add("&Sobre", null, (_, _) => Dialogs.About(this, speech, help));
+        // Focus goes back to the board after each entry, so the keys keep reaching it.
+        void Item(ToolStripMenuItem parent, string text, Action action) =>
+            parent.DropDownItems.Add(text, null, (_, _) => { action(); if (table.Visible) board.Focus(); });
+        Item(gameMenu, "&Nova partida", NewGame);
+        Item(gameMenu, "&Recuperar partida salva…", Recover);
+        Item(gameMenu, "&Salvar partida (Ctrl+S)", () => SaveGame());
+        Item(gameMenu, "&Exportar PGN…", ExportPgn);
+        Item(gameMenu, "&Opções…", ShowOptions);
+        Item(gameMenu, "&Voltar ao menu", LeaveGame);
+        Item(gameMenu, "Sai&r", Close);
+        Item(helpMenu, "&Aula de introdução", () => Dialogs.Introduction(this, game ?? new Game(prefs.PlayerName.Length > 0 ? prefs.PlayerName : "jogador", Level.Aprendiz, prefs.HumanWhite), speech, help, text => speech.Say(text, false)));
+        Item(helpMenu, "&Teclas do tabuleiro", () => Dialogs.Text(this, "Teclas do tabuleiro", KeyboardHelp, speech));
+        Item(helpMenu, "&Procurar atualizações", () => _ = CheckUpdates(true));
+        Item(helpMenu, "&Sobre", () => Dialogs.About(this, speech, help));
         strip.Items.AddRange([gameMenu, helpMenu]);
 
         var buttons = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, Padding = new Padding(280, 16, 0, 0) };
@@ -270,7 +273,7 @@ sealed class MainForm : Form {
         if (selected is null) {
             if (piece is not null && piece.Color == (game.HumanWhite ? PieceColor.White : PieceColor.Black)) {
                 selected = square;
-                Announce(game.Level == Level.Aprendiz && prefs.ExplainSelections ? Teaching.Selection(game, square) : $"{Portuguese.Piece(piece)} em {square} selecionado. Leve o cursor ao destino e pressione Enter.");
+                Announce(game.Level == Level.Aprendiz && prefs.ExplainSelections ? Teaching.Selection(game, square) : $"Selecionado: {Portuguese.Piece(piece)} em {square}. Leve o cursor ao destino e pressione Enter.");
             } else Announce(piece is null ? (game.Level == Level.Aprendiz && prefs.ExplainSelections ? Teaching.Selection(game, square) : "Casa vazia. Selecione uma peça sua.") : "Essa peça é do computador. Selecione uma peça sua.");
         } else if (selected == square) {
             selected = null;
@@ -294,7 +297,7 @@ sealed class MainForm : Form {
     void Played(Move move, string who) {
         _ = sounds.Play(move.CapturedPiece is null ? "movimento" : "captura");
         ShowBoard();
-        Announce(who + Portuguese.Move(move) + " " + (game!.Level == Level.Aprendiz ? Teaching.Travel(move) + " " : "") + game.Status());
+        Announce(who + Portuguese.Move(move) + " " + (game!.Level == Level.Aprendiz ? Teaching.Travel(move).TrimEnd() + " " : "") + game.Status());
     }
 
     async Task ComputerMove() {
@@ -326,7 +329,7 @@ sealed class MainForm : Form {
         var square = Square(cursorX, cursorY);
         if (game.Board[cursorX, cursorY] is not Piece piece) { Announce("Casa vazia. F8 lista os destinos da peça sob o cursor."); return; }
         var targets = game.Legal().Where(m => m.OriginalPosition.ToString() == square).Select(m => m.NewPosition.ToString()).Distinct().ToArray();
-        Announce(targets.Length == 0 ? $"{Portuguese.Piece(piece)} em {square} não tem movimento legal agora." : $"Destinos legais de {Portuguese.Piece(piece)} em {square}: {string.Join(", ", targets)}.");
+        Announce(targets.Length == 0 ? $"Sem movimento legal agora para {Portuguese.Piece(piece)} em {square}." : $"Destinos legais de {Portuguese.Piece(piece)} em {square}: {string.Join(", ", targets)}.");
     }
 
     async Task CheckUpdates(bool manual) {
