@@ -15,8 +15,21 @@ public class MainFormTests {
         Assert.True(done());
     }
 
-    static MainForm Open() {
-        Files.Save("preferencias.xml", new Preferences { DefaultLevel = 1, ColorChoice = 1, PlayerName = "Ana", Sounds = false, AutomaticUpdates = false });
+    /// <summary>
+    /// Answers the next window with that title (null: any dialog) as a user would, once it is shown.
+    /// </summary>
+    static System.Windows.Forms.Timer WhenShown(string? title, Action<Form> answer) {
+        var timer = new System.Windows.Forms.Timer { Interval = 100, Enabled = true };
+        timer.Tick += (_, _) => {
+            if (Application.OpenForms.Cast<Form>().FirstOrDefault(f => (title ?? f.Text) == f.Text && f is not MainForm && f.Visible) is not Form dialog) return;
+            timer.Dispose();
+            answer(dialog);
+        };
+        return timer;
+    }
+
+    static MainForm Open(bool fresh = true) {
+        if (fresh) Files.Save("preferencias.xml", new Preferences { DefaultLevel = 1, ColorChoice = 1, PlayerName = "Ana", Sounds = false, AutomaticUpdates = false });
         var speech = new FalaNativa.WinFormsSpeechController(new FalaNativa.SapiSpeechOutput());
         speech.Options.ActivationAsked = true;
         speech.Save();
@@ -39,6 +52,11 @@ public class MainFormTests {
         Press(board, Keys.Enter, Keys.Up, Keys.Up, Keys.Enter);
         Assert.Equal("e2e4", form.game.UciMoves[0]);
         Until(() => form.game.UciMoves.Count == 2);
+        var status = Find<Label>(form, l => l.AccessibleName == "Último anúncio");
+        Press(board, Keys.F9);
+        Assert.Contains(Portuguese.Rule(Chess.PieceType.Pawn), status.Text);
+        Press(board, Keys.F7);
+        Until(() => status.Text.StartsWith("Sugestão: "));
         form.Close();
     }
 
@@ -55,17 +73,46 @@ public class MainFormTests {
         Press(board, Keys.Enter, Keys.Up, Keys.Enter);
         Assert.Contains("não é legal", status.Text);
         Assert.Equal(8, game.UciMoves.Count);
-        // The promotion dialog is answered as a user would: the knight, then Confirmar.
-        using var answer = new System.Windows.Forms.Timer { Interval = 100, Enabled = true };
-        answer.Tick += (_, _) => {
-            if (Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Promoção") is not Form dialog) return;
-            answer.Stop();
+        Press(board, Keys.Down, Keys.F8);
+        Assert.EndsWith("h7: g8.", status.Text);
+        WhenShown("Promoção", dialog => {
             Find<ComboBox>(dialog, _ => true).SelectedItem = "Cavalo";
             ((Button)dialog.AcceptButton!).PerformClick();
-        };
-        Press(board, Keys.Left, Keys.Enter);
+        });
+        Press(board, Keys.Left, Keys.Up, Keys.Enter);
         Assert.Equal("h7g8n", game.UciMoves[8]);
         Until(() => game.UciMoves.Count == 10);
+        form.Close();
+    }
+
+    [Fact]
+    public void OptionsAreKeptAfterARestart() {
+        using (var form = Open()) {
+            WhenShown("Opções", dialog => {
+                Find<TextBox>(dialog, t => t.AccessibleName == "Nome do jogador; vazio pergunta sempre").Text = "Bia";
+                ((Button)dialog.AcceptButton!).PerformClick();
+            });
+            Find<Button>(form, b => b.Text == "&Opções").PerformClick();
+            form.Close();
+        }
+        using var again = Open(false);
+        Find<Button>(again, b => b.Text == "&Nova partida").PerformClick();
+        Assert.Equal("Bia", again.game!.PlayerName);
+        again.Close();
+    }
+
+    [Fact]
+    public void HelpMenuOpensLessonKeysAndAbout() {
+        using var form = Open();
+        var seen = new List<string>();
+        foreach (var item in ((ToolStripMenuItem)form.MainMenuStrip!.Items[1]).DropDownItems.Cast<ToolStripItem>().Where(i => i.Text != "&Procurar atualizações")) {
+            using var close = WhenShown(null, dialog => {
+                seen.Add(dialog.Text);
+                ((Button)dialog.CancelButton!).PerformClick();
+            });
+            item.PerformClick();
+        }
+        Assert.Equal(["Aprender xadrez", "Teclas do tabuleiro", "Sobre o Xadrez Acessível"], seen);
         form.Close();
     }
 }
