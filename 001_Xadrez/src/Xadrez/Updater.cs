@@ -75,7 +75,7 @@ sealed class Updater : IDisposable {
         f.Shown += async (_, _) => {
             try {
                 var folder = Path.Combine(Path.GetTempPath(), "XadrezAcessivel-Atualizacao", Guid.NewGuid().ToString("N"));
-                var progress = new Progress<int>(percent => {
+                var progress = new Progress<int>(tenths => { var percent = tenths / 10;
                     // Progress callbacks can arrive after completion; they are ignored then so the
                     // closed form is not touched.
                     if (f.IsDisposed || finished) return;
