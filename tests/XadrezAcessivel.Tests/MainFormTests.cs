@@ -1,9 +1,18 @@
 using System.Diagnostics;
 
-// Windows Forms tests share the UI thread state and the data folder: one test at a time.
+// Windows Forms tests share the data folder, and under Mono forms built on two test threads at once
+// can crash libgdiplus's font setup: one test at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Xadrez.Tests;
+
+/// <summary>
+/// Mono's WindowsFormsSynchronizationContext posts to a control of the first thread that used
+/// WinForms, which another test may own; this one posts to a form of the current thread.
+/// </summary>
+sealed class Here(Control control) : SynchronizationContext {
+    public override void Post(SendOrPostCallback d, object? state) => control.BeginInvoke(d, state);
+}
 
 public class MainFormTests {
     static T Find<T>(Control root, Func<T, bool> match) where T : Control =>
@@ -35,6 +44,8 @@ public class MainFormTests {
         speech.Save();
         var form = new MainForm();
         form.Show();
+        // Set for the rest of the test: the computer's move and the hints resume through it.
+        SynchronizationContext.SetSynchronizationContext(new Here(form));
         Application.DoEvents();
         return form;
     }

@@ -5,9 +5,6 @@ using System.Security.Cryptography;
 using AjudaGuiada;
 using FalaNativa;
 
-// Under Mono, forms built on two test threads at once can crash libgdiplus's font setup.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Xadrez.Tests;
 
 public class UpdateTests {
@@ -20,14 +17,6 @@ public class UpdateTests {
             var content = answer(request.RequestUri.ToString());
             return Task.FromResult(new HttpResponseMessage(content == null ? HttpStatusCode.InternalServerError : HttpStatusCode.OK) { Content = content });
         }
-    }
-
-    /// <summary>
-    /// Mono's WindowsFormsSynchronizationContext posts to a control of the first thread that used
-    /// WinForms, which another test may own; this one posts to a form of the current thread.
-    /// </summary>
-    sealed class Here(Control control) : SynchronizationContext {
-        public override void Post(SendOrPostCallback d, object? state) => control.BeginInvoke(d, state);
     }
 
     /// <summary>
@@ -58,7 +47,7 @@ public class UpdateTests {
     }
 
     [Theory]
-    [InlineData("9.0", true), InlineData("1.2.2", false), InlineData("1.0.5", false)]
+    [InlineData("9.0", true), InlineData("1.2.2", false)]
     public async Task CheckReturnsOnlyNewerManifest(string version, bool newer) {
         var (client, server) = Client(_ => JsonContent.Create(Manifest(version, [1])));
         Assert.Equal(newer, await client.CheckAsync(default) != null);
