@@ -92,7 +92,6 @@ public class MainFormTests {
         });
         Press(board, Keys.Left, Keys.Up, Keys.Enter);
         Assert.Equal("h7g8n", game.UciMoves[8]);
-        Until(() => game.UciMoves.Count == 10);
         form.Close();
     }
 

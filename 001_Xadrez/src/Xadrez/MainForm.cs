@@ -116,6 +116,8 @@ sealed class MainForm : Form {
             ShowMenu();
         };
         FormClosed += (_, _) => {
+            // A move the computer is still thinking about is dropped without a message.
+            game = null;
             Task.Run(() => sounds.Play("fechamento")).Wait(3000);
             engine.Dispose();
             updater.Dispose();
