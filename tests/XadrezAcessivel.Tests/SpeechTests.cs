@@ -3,7 +3,7 @@ using FalaNativa;
 namespace Xadrez.Tests;
 
 public sealed class SpeechTests : IDisposable {
-    sealed class Output : ISpeechOutput {
+    internal sealed class Output : ISpeechOutput {
         public readonly List<string> Said = [];
         public bool Speak(string text, string voice, int rate, int pitch, bool interrupt) { Said.Add(text); return true; }
         public void Stop() { }

@@ -30,14 +30,6 @@ public class UpdateTests {
         }
     }
 
-    sealed class Quiet : ISpeechOutput {
-        public bool Speak(string text, string voice, int rate, int pitch, bool interrupt) => true;
-        public void Stop() { }
-        public void Reset() { }
-        public SpeechVoice[] Voices() => [];
-        public void Dispose() { }
-    }
-
     static UpdateManifest Manifest(string version, byte[] body, string url = Url) =>
         new(version, url, Mirror, body.Length, BitConverter.ToString(SHA256.Create().ComputeHash(body)).Replace("-", ""), "");
 
@@ -87,7 +79,7 @@ public class UpdateTests {
     public async Task DownloadDialogSpeaksPercent() {
         var body = File.ReadAllBytes(typeof(Updater).Assembly.Location);
         var said = new List<string>();
-        var speech = new WinFormsSpeechController(new Quiet());
+        var speech = new WinFormsSpeechController(new SpeechTests.Output());
         using var owner = new Form();
         _ = owner.Handle;
         var previous = SynchronizationContext.Current;

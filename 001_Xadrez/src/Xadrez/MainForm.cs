@@ -211,7 +211,7 @@ sealed class MainForm : Form {
         board.Invalidate();
     }
 
-    string Square(int x, int y) => $"{(char)('a' + x)}{y + 1}";
+    static string Square(int x, int y) => new Position(x, y).ToString();
     string Describe(int x, int y) => game?.Board[x, y] is Piece piece ? $"{Square(x, y)}, {Portuguese.Piece(piece)}" : $"{Square(x, y)}, vazia";
 
     void ShowBoard() {
@@ -273,10 +273,11 @@ sealed class MainForm : Form {
         var square = Square(cursorX, cursorY);
         var piece = game.Board[cursorX, cursorY];
         if (selected is null) {
-            if (piece is not null && piece.Color == (game.HumanWhite ? PieceColor.White : PieceColor.Black)) {
-                selected = square;
-                Announce(game.Level == Level.Aprendiz && prefs.ExplainSelections ? Teaching.Selection(game, square) : $"Selecionado: {Portuguese.Piece(piece)} em {square}. Leve o cursor ao destino e pressione Enter.");
-            } else Announce(piece is null ? (game.Level == Level.Aprendiz && prefs.ExplainSelections ? Teaching.Selection(game, square) : "Casa vazia. Selecione uma peça sua.") : "Essa peça é do computador. Selecione uma peça sua.");
+            var mine = piece?.Color == (game.HumanWhite ? PieceColor.White : PieceColor.Black);
+            if (mine) selected = square;
+            Announce(piece is not null && !mine ? "Essa peça é do computador. Selecione uma peça sua."
+                : game.Level == Level.Aprendiz && prefs.ExplainSelections ? Teaching.Selection(game, square)
+                : mine ? $"Selecionado: {Portuguese.Piece(piece!)} em {square}. Leve o cursor ao destino e pressione Enter." : "Casa vazia. Selecione uma peça sua.");
         } else if (selected == square) {
             selected = null;
             Announce("Seleção cancelada.");
