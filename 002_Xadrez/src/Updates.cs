@@ -91,9 +91,10 @@ public sealed class UpdateClient
    File.Move(temp,final,true);
    return final;
    }
-   catch(OperationCanceledException){throw;}
+   catch(OperationCanceledException){try{File.Delete(temp);}catch(IOException){}throw;}
    catch(Exception ex) when (source!=manifest.AlternateUrl) {try{File.Delete(temp);}catch(IOException){}}
    catch(UnauthorizedAccessException){try{File.Delete(temp);}catch(IOException){}}
+   catch{try{File.Delete(temp);}catch(IOException){}throw;}
   }
   throw new IOException("A atualização não pôde ser baixada e verificada.");
  }

@@ -66,9 +66,20 @@ public class UpdateTests {
         var (client, server) = Client(_ => new ByteArrayContent([1, 2, 3]));
         await Assert.ThrowsAsync<InvalidDataException>(() => client.DownloadAsync(Manifest("9.0", [1, 2, 4]), folder, null, default));
         Assert.Equal([Url, Mirror], server.Asked);
+        using var cancel = new CancellationTokenSource();
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => Client(_ => new StreamContent(new Cancels(cancel))).Item1
+            .DownloadAsync(Manifest("9.0", [1, 2, 3]), folder, null, cancel.Token));
         var left = Directory.GetFiles(folder);
         Directory.Delete(folder, true);
-        Assert.DoesNotContain(left, f => f.EndsWith(".exe"));
+        Assert.Empty(left);
+    }
+
+    /// <summary>The user cancels once the download has begun.</summary>
+    sealed class Cancels(CancellationTokenSource cancel) : MemoryStream(new byte[3]) {
+        public override Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken ct) {
+            cancel.Cancel();
+            return base.ReadAsync(buffer, offset, count, ct);
+        }
     }
 
     /// <summary>
