@@ -46,7 +46,7 @@ public sealed class GuidedHelpController {
             if (!Options.Enabled || !hints.TryGetValue(control, out var hint) || hint == "") return;
             pending = hint;
             timer.Stop();
-            timer.Interval = Math.Clamp(Options.DelayMilliseconds, 100, 5000);
+            timer.Interval = Options.DelayMilliseconds;
             timer.Start();
         };
         control.LostFocus += (_, _) => CancelPendingHint();
@@ -65,7 +65,6 @@ public sealed class GuidedHelpController {
     /// <summary>Applies and saves the on/off state together with Options.DelayMilliseconds.</summary>
     public void SetEnabled(bool enabled) {
         Options.Enabled = enabled;
-        Options.DelayMilliseconds = Math.Clamp(Options.DelayMilliseconds, 100, 5000);
         if (!enabled) CancelPendingHint();
         Files.Save(FileName, Options);
     }

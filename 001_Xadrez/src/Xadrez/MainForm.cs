@@ -291,8 +291,10 @@ sealed class MainForm : Form {
                 move = moves.First(m => Portuguese.Type(m.Promotion!.Type) == choice);
             }
             selected = null;
+            // Played shows the board.
             Played(game.Play(Game.Uci(move)), "");
             if (!game.Over) _ = ComputerMove();
+            return;
         }
         ShowBoard();
     }
