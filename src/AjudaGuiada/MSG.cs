@@ -4,7 +4,7 @@ namespace AjudaGuiada;
 
 /// <summary>Valor interoperável de uma mensagem do Windows.</summary>
 [StructLayout(LayoutKind.Sequential)]
-public struct NativeHelpMessage {
+public struct MSG {
     /// <summary>
     /// Field order and sizes mirror the native message structure and must not be rearranged.
     /// </summary>

@@ -8,13 +8,13 @@ namespace AjudaGuiada;
 /// </summary>
 [ComVisible(true), Guid("d6dd68d1-86fd-4332-8666-9abedea2d24c"),
  InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-public interface IHelpNotificationProvider {
+public interface IRawElementProviderSimple {
     int ProviderOptions { get; }
     [return: MarshalAs(UnmanagedType.IUnknown)]
     object? GetPatternProvider(int patternId);
     [return: MarshalAs(UnmanagedType.Struct)]
     object? GetPropertyValue(int propertyId);
-    IHelpNotificationProvider? HostRawElementProvider {
+    IRawElementProviderSimple? HostRawElementProvider {
         [return: MarshalAs(UnmanagedType.Interface)]
         get;
     }
