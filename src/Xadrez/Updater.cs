@@ -58,27 +58,27 @@ sealed class Updater : IDisposable {
         FalaNativa.WinFormsSpeechController speech, AjudaGuiada.GuidedHelpController help,
         Action<string> announce, CancellationToken ct) {
         using var cancel = CancellationTokenSource.CreateLinkedTokenSource(ct);
-        using var f = new Form { Text = "Baixando atualização", Width = 580, Height = 250, StartPosition = FormStartPosition.CenterParent,
+        using var form = new Form { Text = "Baixando atualização", Width = 580, Height = 250, StartPosition = FormStartPosition.CenterParent,
             FormBorderStyle = FormBorderStyle.FixedDialog, MaximizeBox = false, MinimizeBox = false };
         var bar = new ProgressBar { Dock = DockStyle.Top, Height = 28, AccessibleName = "Download em porcentagem" };
         var label = new TextBox { Text = "Preparando download da versão " + manifest.Version, ReadOnly = true, Multiline = true,
             Dock = DockStyle.Top, Height = 65, AccessibleName = "Progresso da atualização" };
         var cancelButton = new Button { Text = "&Cancelar", Dock = DockStyle.Bottom, Height = 40 };
-        f.Controls.Add(bar); f.Controls.Add(label); f.Controls.Add(cancelButton); f.CancelButton = cancelButton;
-        speech.AttachForm(f); help.AttachForm(f);
+        form.Controls.Add(bar); form.Controls.Add(label); form.Controls.Add(cancelButton); form.CancelButton = cancelButton;
+        speech.AttachForm(form); help.AttachForm(form);
         help.SetHint(cancelButton, "Interrompe o download. Sua partida e a versão atual permanecem abertas.");
         string? downloaded = null; bool finished = false; int spoken = -1;
         cancelButton.Click += (_, _) => cancel.Cancel();
         // Closing by the window button only requests cancellation; the dialog actually closes once
         // the download task sets finished.
-        f.FormClosing += (_, e) => { if (!finished) { cancel.Cancel(); e.Cancel = true; } };
-        f.Shown += async (_, _) => {
+        form.FormClosing += (_, e) => { if (!finished) { cancel.Cancel(); e.Cancel = true; } };
+        form.Shown += async (_, _) => {
             try {
                 var folder = Path.Combine(Path.GetTempPath(), "XadrezAcessivel-Atualizacao", Guid.NewGuid().ToString("N"));
                 var progress = new Progress<int>(tenths => { var percent = tenths / 10;
                     // Progress callbacks can arrive after completion; they are ignored then so the
                     // closed form is not touched.
-                    if (f.IsDisposed || finished) return;
+                    if (form.IsDisposed || finished) return;
                     bar.Value = Math.Clamp(percent, 0, 100);
                     label.Text = $"Baixando versão {manifest.Version}: {percent} por cento. Aguarde a conferência de integridade.";
                     // Speaks at most once per ten percent step, e.g. 0, 10, 20, so the screen
@@ -96,14 +96,14 @@ sealed class Updater : IDisposable {
                 announce("Download cancelado."); downloaded = null;
             } catch (Exception ex) {
                 downloaded = null;
-                MessageBox.Show(f, ex.Message, "Falha na atualização", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(form, ex.Message, "Falha na atualização", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             } finally {
                 // Runs on every outcome; finished must be set before Close so FormClosing lets the
                 // form go.
-                finished = true; f.DialogResult = downloaded is null ? DialogResult.Cancel : DialogResult.OK; f.Close();
+                finished = true; form.DialogResult = downloaded is null ? DialogResult.Cancel : DialogResult.OK; form.Close();
             }
         };
-        f.ShowDialog(owner);
+        form.ShowDialog(owner);
         return downloaded;
     }
 
