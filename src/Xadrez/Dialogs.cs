@@ -300,9 +300,9 @@ internal static class Dialogs
             speech.ReadFocus(form.ActiveControl ?? next);
             PlayCurrent();
         };
-        // Restarts the delay rather than only stopping it: each page change or Repeat schedules a
-        // fresh narration 400 ms later, and quick successive clicks narrate only the last page.
-        void StopNarration()
+        // Each page change or Repeat schedules a fresh narration 400 ms later, and quick successive
+        // clicks narrate only the last page.
+        void RestartNarration()
         {
             narration.Stop();
             narration.Start();
@@ -315,10 +315,10 @@ internal static class Dialogs
             body.Select(0, 0);
             previous.Enabled = index > 0;
             next.Text = index == pages.Length - 1 ? "&Começar a jogar" : "&Próximo";
-            StopNarration();
+            RestartNarration();
         }
         previous.Click += (_, _) => { index--; Show(); };
-        repeat.Click += (_, _) => StopNarration();
+        repeat.Click += (_, _) => RestartNarration();
         // On the last page Next closes with OK, the same result as "Pular e jogar", so the game
         // starts.
         next.Click += (_, _) => { if (index == pages.Length - 1) form.DialogResult = DialogResult.OK; else { index++; Show(); } };
@@ -566,12 +566,12 @@ internal static class Dialogs
         {
             // UseShellExecute is needed so a URL opens in the default browser instead of being run
             // as a program.
-            _ = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(address) { UseShellExecute = true });
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(address) { UseShellExecute = true });
         }
         catch (Exception ex)
         {
             // Any failure to launch is shown to the user rather than thrown from the link click.
-            _ = MessageBox.Show(owner, ex.Message, "Abrir link");
+            MessageBox.Show(owner, ex.Message, "Abrir link");
         }
     }
 }
