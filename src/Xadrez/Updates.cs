@@ -92,7 +92,7 @@ public sealed class UpdateClient
    return final;
    }
    catch(OperationCanceledException){try{File.Delete(temp);}catch(IOException){}throw;}
-   catch(Exception ex) when (source!=manifest.AlternateUrl) {try{File.Delete(temp);}catch(IOException){}}
+   catch(Exception) when (source!=manifest.AlternateUrl) {try{File.Delete(temp);}catch(IOException){}}
    catch(UnauthorizedAccessException){try{File.Delete(temp);}catch(IOException){}}
    catch{try{File.Delete(temp);}catch(IOException){}throw;}
   }
