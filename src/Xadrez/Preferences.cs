@@ -52,7 +52,7 @@ public sealed class Preferences {
     public bool HumanWhite { get; set; } = true;
     public string PlayerName { get; set; } = "";
     /// <summary>
-    /// -1 appears to mean no default level has been chosen yet.
+    /// -1, or any negative value, means the level is asked at each new game.
     /// </summary>
     public int DefaultLevel { get; set; } = -1;
     public bool ShowIntroduction { get; set; } = true;
