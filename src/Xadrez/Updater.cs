@@ -45,13 +45,13 @@ sealed class Updater : IDisposable {
             version = manifest.ParsedVersion.ToString()
         };
         File.WriteAllText(request, JsonSerializer.Serialize(payload));
-        var process = new ProcessStartInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System),
+        var startInfo = new ProcessStartInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System),
             "WindowsPowerShell", "v1.0", "powershell.exe")) {
             UseShellExecute = false, CreateNoWindow = true, WorkingDirectory = directory
         };
         foreach (var argument in new[] { "-NoProfile", "-ExecutionPolicy", "Bypass", "-File", helper, "-Request", request })
-            process.ArgumentList.Add(argument);
-        using var _ = Process.Start(process) ?? throw new IOException("Não foi possível iniciar o aplicador da atualização.");
+            startInfo.ArgumentList.Add(argument);
+        using var _ = Process.Start(startInfo) ?? throw new IOException("Não foi possível iniciar o aplicador da atualização.");
     }
 
     public static async Task<string?> Download(Form owner, UpdateClient client, UpdateManifest manifest,
